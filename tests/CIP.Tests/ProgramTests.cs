@@ -62,16 +62,10 @@ namespace CIP.Tests
             Directory.CreateDirectory(strFolder);
             File.WriteAllText(strFolder + "CIPSetup.txt", "Card=1");
             string strOldDirectory = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = strFolder;
+            Environment.CurrentDirectory = bFolderArgument ? strDir : strFolder;
             try
             {
-                if (bFolderArgument)
-                {
-                    Environment.CurrentDirectory = strDir;
-                    Run("Card=2", strFolder.Replace(" ", "*"));
-                }
-                else
-                    Run("Card=2");
+                Run("Card=2", bFolderArgument ? new[] { strFolder.Replace(" ", "*") } : new string[0]);
             }
             finally
             {
