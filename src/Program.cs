@@ -128,72 +128,79 @@ namespace CIP
                         strSetup = c_ei.Setup(strSetup);
                     }
 
-                    //Load the setup to the Easy Integrator
-                    c_ei.LoadSetup(strSetup);
-
-                    //Reset the CIP 
-                    c_ei.Clear();
-
-                    //Second argument is the transaction command (Sale, Return, Tip, etc.)
-                    string strCommand = args[1];
-                    // This mode reads arguments up to index 5, so it needs at least six. With
-                    // fewer it throws before either output file is written, and the caller never
-                    // sees "Ready".
-                    c_ei.transFields.TransactionReference = args[2];
-                    c_ei.transFields.Cashier = args[3];
-                    // The sign carries the direction and only the absolute value is sent. For
-                    // example, Sale with "-12.50" becomes a credit return of 12.50. The parse
-                    // follows the current culture's decimal separator.
-                    double dAmountTotal = Convert.ToDouble(args[4]);
-                    c_ei.transFields.AmountTotal = Math.Abs(dAmountTotal);
-                    double dAmountTip = Convert.ToDouble(args[5]);
-                    c_ei.transFields.AmountTip = Math.Abs(dAmountTip);
-
-                    // The comparison is case-sensitive, so "sale" matches nothing. An unmatched
-                    // command runs no transaction, but the results and the flag are still written.
-                    if (string.Compare(strCommand, "Sale") == 0 && dAmountTotal >= 0)
-                        c_ei.CreditSale();
-                    else if (string.Compare(strCommand, "Sale") == 0 && dAmountTotal < 0)
-                        c_ei.CreditReturn();
-                    else if (string.Compare(strCommand, "Return") == 0)
-                        c_ei.CreditReturn();
-                    else if (string.Compare(strCommand, "Debit") == 0 && dAmountTotal >= 0)
-                        c_ei.DebitSale();
-                    else if (string.Compare(strCommand, "Debit") == 0 && dAmountTotal < 0)
-                        c_ei.DebitReturn();
-                    else if (string.Compare(strCommand, "Tip") == 0)
+                    // A missing argument, a bad amount or a failing library call leaves
+                    // strDataOut as "Failed", and both files are still written below.
+                    try
                     {
-                        // Tip and Void also read args[6], so they need seven arguments.
-                        c_ei.transFields.UniqueTransRef = args[6];
-                        c_ei.CreditAddTip();
-                    }
-                    else if (string.Compare(strCommand, "Void") == 0)
-                    {
-                        c_ei.transFields.UniqueTransRef = args[6];
-                        c_ei.GenericVoid();
-                    }
-                    else if (string.Compare(strCommand, "GiftAddValue") == 0)
-                        c_ei.GiftAddValue();
-                    else if (string.Compare(strCommand, "GiftRedeem") == 0)
-                        c_ei.GiftRedeem();
-                    else if (string.Compare(strCommand, "GiftBalance") == 0)
-                        c_ei.GiftBalance();
+                        //Load the setup to the Easy Integrator
+                        c_ei.LoadSetup(strSetup);
+
+                        //Reset the CIP 
+                        c_ei.Clear();
+
+                        //Second argument is the transaction command (Sale, Return, Tip, etc.)
+                        string strCommand = args[1];
+                        // This mode reads arguments up to index 5, so it needs at least six. With
+                        // fewer the result is "Failed".
+                        c_ei.transFields.TransactionReference = args[2];
+                        c_ei.transFields.Cashier = args[3];
+                        // The sign carries the direction and only the absolute value is sent. For
+                        // example, Sale with "-12.50" becomes a credit return of 12.50. Amounts
+                        // always use a dot as the decimal separator, whatever the culture.
+                        double dAmountTotal = Convert.ToDouble(args[4], System.Globalization.CultureInfo.InvariantCulture);
+                        c_ei.transFields.AmountTotal = Math.Abs(dAmountTotal);
+                        double dAmountTip = Convert.ToDouble(args[5], System.Globalization.CultureInfo.InvariantCulture);
+                        c_ei.transFields.AmountTip = Math.Abs(dAmountTip);
+
+                        // The comparison is case-sensitive, so "sale" matches nothing. An unmatched
+                        // command runs no transaction, but the results and the flag are still written.
+                        if (string.Compare(strCommand, "Sale") == 0 && dAmountTotal >= 0)
+                            c_ei.CreditSale();
+                        else if (string.Compare(strCommand, "Sale") == 0 && dAmountTotal < 0)
+                            c_ei.CreditReturn();
+                        else if (string.Compare(strCommand, "Return") == 0)
+                            c_ei.CreditReturn();
+                        else if (string.Compare(strCommand, "Debit") == 0 && dAmountTotal >= 0)
+                            c_ei.DebitSale();
+                        else if (string.Compare(strCommand, "Debit") == 0 && dAmountTotal < 0)
+                            c_ei.DebitReturn();
+                        else if (string.Compare(strCommand, "Tip") == 0)
+                        {
+                            // Tip and Void also read args[6], so they need seven arguments.
+                            c_ei.transFields.UniqueTransRef = args[6];
+                            c_ei.CreditAddTip();
+                        }
+                        else if (string.Compare(strCommand, "Void") == 0)
+                        {
+                            c_ei.transFields.UniqueTransRef = args[6];
+                            c_ei.GenericVoid();
+                        }
+                        else if (string.Compare(strCommand, "GiftAddValue") == 0)
+                            c_ei.GiftAddValue();
+                        else if (string.Compare(strCommand, "GiftRedeem") == 0)
+                            c_ei.GiftRedeem();
+                        else if (string.Compare(strCommand, "GiftBalance") == 0)
+                            c_ei.GiftBalance();
                     
-                    // Result values are inserted as-is, with no escaping. Any '<' or '&' they
-                    // contain ends up in the tag text unchanged.
-                    strDataOut = "<Approved>" + (c_ei.IsApproved() ? "True" : "False") + "</Approved>\r\n"
-                                     + "<AprNum>" + c_ei.resultsFields.ApprovalNumberResult + "</AprNum>\r\n"
-                                     + "<TransID>" + c_ei.resultsFields.UniqueTransID + "</TransID>\r\n"
-                                     + "<Message>" + c_ei.resultsFields.ResultMessage + "</Message>\r\n"
-                                     + "<CardType>" + c_ei.resultsFields.AccountCardType + "</CardType>\r\n"
-                                     + "<Account>" + c_ei.resultsFields.MaskedAccount + "</Account>\r\n"
-                                     + "<AVSCode>" + c_ei.resultsFields.AVSResponseCode + "</AVSCode>\r\n"
-                                     + "<AVSText>" + c_ei.resultsFields.AVSResponseText + "</AVSText>\r\n"
-                                     + "<CVVCode>" + c_ei.resultsFields.CVVResponseCode + "</CVVCode>\r\n"
-                                     + "<CVVText>" + c_ei.resultsFields.CVVResponseText + "</CVVText>\r\n"
-                                     + "<TransType>" + c_ei.resultsFields.TransactionType + "</TransType>\r\n"
-                                     + "<Amount>" + c_ei.resultsFields.AmountBalance + "</Amount>\r\n"
-                                     + "<Name>" + c_ei.resultsFields.BillingName + "</Name>\r\n";
+                        // Result values are inserted as-is, with no escaping. Any '<' or '&' they
+                        // contain ends up in the tag text unchanged.
+                        strDataOut = "<Approved>" + (c_ei.IsApproved() ? "True" : "False") + "</Approved>\r\n"
+                                         + "<AprNum>" + c_ei.resultsFields.ApprovalNumberResult + "</AprNum>\r\n"
+                                         + "<TransID>" + c_ei.resultsFields.UniqueTransID + "</TransID>\r\n"
+                                         + "<Message>" + c_ei.resultsFields.ResultMessage + "</Message>\r\n"
+                                         + "<CardType>" + c_ei.resultsFields.AccountCardType + "</CardType>\r\n"
+                                         + "<Account>" + c_ei.resultsFields.MaskedAccount + "</Account>\r\n"
+                                         + "<AVSCode>" + c_ei.resultsFields.AVSResponseCode + "</AVSCode>\r\n"
+                                         + "<AVSText>" + c_ei.resultsFields.AVSResponseText + "</AVSText>\r\n"
+                                         + "<CVVCode>" + c_ei.resultsFields.CVVResponseCode + "</CVVCode>\r\n"
+                                         + "<CVVText>" + c_ei.resultsFields.CVVResponseText + "</CVVText>\r\n"
+                                         + "<TransType>" + c_ei.resultsFields.TransactionType + "</TransType>\r\n"
+                                         + "<Amount>" + c_ei.resultsFields.AmountBalance + "</Amount>\r\n"
+                                         + "<Name>" + c_ei.resultsFields.BillingName + "</Name>\r\n";
+                    }
+                    catch (Exception)
+                    {
+                    }
                     
                     // This overwrites any earlier result file.
                     System.IO.TextWriter tw = new System.IO.StreamWriter(strDataPath);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -95,6 +96,29 @@ namespace CIP.Tests
             {
                 Assert.Contains("<CardType>VISA</CardType>\r\n<Account>************1111</Account>", strData);
                 Assert.Contains("<Amount>14.50</Amount>\r\n<Name>ANN LEE</Name>", strData);
+            }
+        }
+
+        [Fact]
+        public void FailedTransactionStillWritesResultAndFlag()
+        {
+            File.WriteAllText(strDir + "CIPSetup.txt", strSetup);
+            Assert.Equal("Failed", Transact("Tip", "R1", "Ann", "12.50", "2.00"));
+        }
+
+        [Fact]
+        public void AmountsAreReadWithADotInAnyCulture()
+        {
+            File.WriteAllText(strDir + "CIPSetup.txt", strSetup);
+            CultureInfo c_old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("<Amount>14.50</Amount>", Transact("Sale", "R1", "Ann", "12.50", "2.00"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = c_old;
             }
         }
 
